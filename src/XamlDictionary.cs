@@ -1,0 +1,9 @@
+using System.Windows;
+using System.Windows.Markup;
+
+namespace ShowMeTheXAML
+{
+    public static class XamlDictionary
+    {
+    }
+}
