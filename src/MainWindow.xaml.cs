@@ -77,6 +77,7 @@ namespace brabevel
         public delegate void ShowSnacBar(string msg);
         public UpdateUIFunc updateUI;
         public ShowSnacBar showSnacBar;
+        public enum PayChannel { WX = 1, ALI = 2, PAYPAL = 3 }
 
         private RestClient client;
         private string cfgFile = "brabevel.cfg";
@@ -88,7 +89,7 @@ namespace brabevel
         #endregion
         public BackendService()
         {
-            client = new RestClient(ServerDomain);
+            client = new RestClient(ConfigurationManager.AppSettings["ServerDomain"] ?? ServerDomain);
             genInitData();
             httpobj = new HttpListener();
             httpobj.Prefixes.Add("http://localhost:5959/");
