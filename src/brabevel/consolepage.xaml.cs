@@ -46,7 +46,7 @@ namespace brabevel
             }
             else
             {
-                StatusLabel.Text = (bks.JobStatus == 1 ? "未开播" : "直播中") + "  剩余播时: " + Math.Round(bks.usr.leftLiveTime / 60.0f, 1).ToString();
+                StatusLabel.Text = bks.JobStatus == 1 ? "未开播" : "直播中";
             }
         }
 
