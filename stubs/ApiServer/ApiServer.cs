@@ -103,10 +103,6 @@ namespace ApiServer
             string[] parts = request.Url.AbsolutePath.Trim('/').Split('/');
             string call = parts.Length > 1 ? parts[1] : "";
             string uid = parts.Length > 2 ? parts[2] : "";
-            if (parts[0] == "pay" && trades.ContainsKey(call))
-            {
-                return Reply(0, "订单 " + call + (trades[call].Paid ? " 已支付" : " 未支付"));
-            }
             if (call == "QRLogin")
             {
                 return QRLogin(JsonConvert.DeserializeObject<rest_QRLogin_Req>(text));
