@@ -86,6 +86,7 @@ namespace brabevel
         public string QRLoginImg = "";
         public string  QRLoginCode = "";
         static HttpListener httpobj;
+        const string ExtensionOrigin = "chrome-extension://ffncmmojkoefikplldmnhnogbakllmhg"; //浏览器插件
         #endregion
         public BackendService()
         {
@@ -139,6 +140,13 @@ namespace brabevel
         
         private string HandleRequest(HttpListenerRequest request, HttpListenerResponse response)
         {
+            string origin = request.Headers["Origin"];
+            if (origin != null && origin != ExtensionOrigin)
+            {
+                // 网页发来的请求带着网页的来源，只接受插件的
+                response.StatusCode = 403;
+                return "fail of origin";
+            }
 
             try
             {
@@ -659,7 +667,7 @@ namespace brabevel
 
                 }
             }
-            catch (ExecutionEngineException e)
+            catch (Exception e)
             {
             }
         }
@@ -699,7 +707,7 @@ namespace brabevel
                     return rest_res.QRImage;
                 }
             }
-            catch (ExecutionEngineException e)
+            catch (Exception e)
             {
             }
             return "";
@@ -732,7 +740,7 @@ namespace brabevel
                 }
                 
             }
-            catch (ExecutionEngineException e)
+            catch (Exception e)
             {
             }
             return false;
@@ -784,6 +792,10 @@ namespace brabevel
                 foreach (var line in lines)
                 {
                     int index = line.IndexOf('=');
+                    if (index < 0)
+                    {
+                        continue;
+                    }
                     var key = line.Substring(0, index).Trim();
                     var value = line.Substring(index + 1, line.Length - index - 1);
                     switch (key)

@@ -101,9 +101,10 @@ namespace brabevel
                 return;
             } else
             {
-                if (Int32.Parse(obj.Text)>8000)
+                int max = bks.usr.userTpye == 2 ? 11000 : 8000;
+                if (Int32.Parse(obj.Text)>max)
                 {
-                    obj.Text = "8000";
+                    obj.Text = max.ToString();
                 }
 
                 if (Int32.Parse(obj.Text) > 5000)

@@ -37,11 +37,12 @@ namespace brabevel.Tests
             return bks;
         }
 
-        static string PostToListener(string body)
+        static string PostToListener(string body, string origin = null)
         {
             using (WebClient wc = new WebClient())
             {
                 wc.Encoding = Encoding.UTF8;
+                if (origin != null) wc.Headers["Origin"] = origin;
                 return wc.UploadString("http://localhost:5959/", body);
             }
         }
@@ -79,6 +80,46 @@ namespace brabevel.Tests
         }
 
         [Fact]
+        public void SessionFile_SegmentWithoutEquals_RestSkipped()
+        {
+            BackendService bks = globals.bks;
+            string dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + "brabevel\\";
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(dir + "brabevel.cfg", "userID=u1;sessionID=s1;");
+            bks.usr = new WXUser();
+            bks.loadConfigFromCookie2();
+            Assert.Equal("u1", bks.usr.userID);
+            Assert.Equal("s1", bks.usr.sessionID);
+        }
+
+        [Fact]
+        public async Task MalformedAnswers_AreCaught()
+        {
+            BackendService bks = Login();
+            using (HttpListener bad = new HttpListener())
+            {
+                foreach (string call in new[] { "GetAllSites", "CreateTrade", "QueryTrade" }) bad.Prefixes.Add("http://localhost:5960/users/" + call + "/");
+                bad.Start();
+                Task answer = Task.Run(() =>
+                {
+                    for (int i = 0; i < 3; i++)
+                    {
+                        HttpListenerContext c = bad.GetContext();
+                        byte[] b = Encoding.UTF8.GetBytes("{");
+                        c.Response.OutputStream.Write(b, 0, b.Length);
+                        c.Response.Close();
+                    }
+                });
+                await bks.getAllSites();
+                Assert.Contains("哔哩哔哩直播", bks.sites.Keys);
+                string tradeNo;
+                Assert.Equal("", bks.createTrade(0.98f, 25, 24.5f, (int)BackendService.PayChannel.WX, false, out tradeNo));
+                Assert.False(bks.queryTrade("unknown"));
+                await answer;
+            }
+        }
+
+        [Fact]
         public async Task CheckLogin_UnknownSession_LogsOut()
         {
             BackendService bks = Login();
@@ -101,6 +142,14 @@ namespace brabevel.Tests
 
             WebException ex = Assert.Throws<WebException>(() => PostToListener("addr=" + Uri.EscapeDataString(addr)));
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)ex.Response).StatusCode);
+            // a web page's post carries its own origin and is refused; the extension's is taken
+            ex = Assert.Throws<WebException>(() => PostToListener("addr=rtmp%3A%2F%2Fother%2F&code=x", "https://page.example"));
+            Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)ex.Response).StatusCode);
+            Assert.Equal("success", PostToListener("addr=" + Uri.EscapeDataString(addr) + "&code=c2", "chrome-extension://ffncmmojkoefikplldmnhnogbakllmhg"));
+            bks.sites.Clear();
+            await bks.getUsrProfile(false);
+            Assert.Equal(addr, bks.sites["哔哩哔哩直播"].LiveServer);
+            Assert.Equal("c2", bks.sites["哔哩哔哩直播"].LiveCode);
             using (WebClient wc = new WebClient())
             {
                 Assert.Equal("", wc.DownloadString("http://localhost:5959/"));
