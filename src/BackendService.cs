@@ -95,12 +95,11 @@ namespace brabevel
             httpobj = new HttpListener();
             httpobj.Prefixes.Add("http://localhost:5959/");
             httpobj.Start();
-            httpobj.BeginGetContext(Result, null);
+            httpobj.BeginGetContext(ListenerCallback, null);
         }
-         private void Result(IAsyncResult ar)
+         private void ListenerCallback(IAsyncResult ar)
         {
-            httpobj.BeginGetContext(Result, null);
-            Guid uuId = Guid.NewGuid();//利用uuid追踪请求
+            httpobj.BeginGetContext(ListenerCallback, null);
             HttpListenerContext context = httpobj.EndGetContext(ar);
             HttpListenerRequest request = context.Request;
             HttpListenerResponse response = context.Response;
@@ -109,7 +108,6 @@ namespace brabevel
             context.Response.ContentEncoding = Encoding.UTF8;
 
             string responseString = null;
-            string ipAddress = request.RemoteEndPoint.Address.ToString();
             if (request.HttpMethod == "POST" && request.InputStream != null)
             {
                 // 客户端发起POST请求，并且发送相关请求内容。
@@ -171,11 +169,9 @@ namespace brabevel
                 if (isLogin () && jobstr[0].Length > 0 && jobstr[1].Length > 0)
                 {
                     String site = "哔哩哔哩直播";
-                    string decStr = HttpUtility.UrlDecode(jobstr[0], Encoding.UTF8);
-                    var temp = decStr.Replace("addr=", "");
-                    var temp2 = HttpUtility.UrlDecode(jobstr[1], Encoding.UTF8);
-                    var temp3 = temp2.Replace("code=", "");
-                    this.updateSite(site, temp, temp3);
+                    string addr = HttpUtility.UrlDecode(jobstr[0], Encoding.UTF8).Replace("addr=", "");
+                    string code = HttpUtility.UrlDecode(jobstr[1], Encoding.UTF8).Replace("code=", "");
+                    this.updateSite(site, addr, code);
 
 
                 }
@@ -339,7 +335,6 @@ namespace brabevel
             }
 
             rest_JobStatus_Req rest_jobstatus_req = new rest_JobStatus_Req();
-            rest_JobStatus_Res rest_jobstatus_res = new rest_JobStatus_Res();
             try
             {
                 rest_jobstatus_req.UserID = usr.userID;
@@ -700,7 +695,7 @@ namespace brabevel
                 if (rest_res != null)
                 {
                     OutTradeNo = rest_res.OutTradeNo;
-                    if ( Channel == 3)
+                    if ( Channel == (int)PayChannel.PAYPAL)
                     {
                         return rest_res.TradeInfo;
                     }
