@@ -33,7 +33,7 @@ namespace brabevel
             bks = globals.bks;
             
             TotalNewBuy = bks.chargeCfgs[bks.usr.userTpye].Slider.count;
-            TotalAmount = Math.Round((double)TotalNewBuy * bks.chargeCfgs[bks.usr.userTpye].Price,2);
+            TotalAmount = Math.Round(TotalNewBuy * bks.chargeCfgs[bks.usr.userTpye].Price,2);
 
             StandardPrice = bks.chargeCfgs[bks.usr.userTpye].Price;
 
@@ -43,9 +43,9 @@ namespace brabevel
         private void Page_Initialized(object sender, EventArgs e)
         {
             LeftLiveTimeLabel.Text = "剩余播时: " + Math.Round(bks.usr.leftLiveTime / 60.0f, 1).ToString();
-            LiveSlider.Value = (double)bks.chargeCfgs[bks.usr.userTpye].Slider.count; 
-            LiveSlider.Minimum = (double)bks.chargeCfgs[bks.usr.userTpye].Slider.min;
-            LiveSlider.Maximum = (double)bks.chargeCfgs[bks.usr.userTpye].Slider.max;
+            LiveSlider.Value = bks.chargeCfgs[bks.usr.userTpye].Slider.count; 
+            LiveSlider.Minimum = bks.chargeCfgs[bks.usr.userTpye].Slider.min;
+            LiveSlider.Maximum = bks.chargeCfgs[bks.usr.userTpye].Slider.max;
             ReminderMsgLabel.Text = "请拖动滑块选择播时(有优惠)";
             AcceptUpgrade.IsChecked = acceptUpgrade;
 
@@ -158,7 +158,7 @@ namespace brabevel
             }
 
             TotalNewBuy = Convert.ToInt32(LiveSlider.Value);
-            TotalAmount = ((double)LiveSlider.Value) * bks.chargeCfgs[bks.usr.userTpye].Price;
+            TotalAmount = LiveSlider.Value * bks.chargeCfgs[bks.usr.userTpye].Price;
 
             bool findIt = false;
 
@@ -233,9 +233,9 @@ namespace brabevel
                 bks = globals.bks;
 
                 LeftLiveTimeLabel.Text = "剩余播时: " + Math.Round(bks.usr.leftLiveTime / 60.0f, 1).ToString();
-                LiveSlider.Value = (double)bks.chargeCfgs[bks.usr.userTpye].Slider.count;
-                LiveSlider.Minimum = (double)bks.chargeCfgs[bks.usr.userTpye].Slider.min;
-                LiveSlider.Maximum = (double)bks.chargeCfgs[bks.usr.userTpye].Slider.max;
+                LiveSlider.Value = bks.chargeCfgs[bks.usr.userTpye].Slider.count;
+                LiveSlider.Minimum = bks.chargeCfgs[bks.usr.userTpye].Slider.min;
+                LiveSlider.Maximum = bks.chargeCfgs[bks.usr.userTpye].Slider.max;
             }
 
         }
@@ -248,8 +248,8 @@ namespace brabevel
                 Microsoft.Win32.RegistryKey subkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + strkey, false);
                 string sValue = string.Empty;
 
-                object objResult = subkey.GetValue(sValue);
-                Microsoft.Win32.RegistryValueKind regKind = subkey.GetValueKind(sValue);
+                subkey.GetValue(sValue);
+                subkey.GetValueKind(sValue);
                 return true;
             }
             catch

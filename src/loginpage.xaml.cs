@@ -72,12 +72,12 @@ namespace brabevel
             }
 
             byte[] imgArry = Convert.FromBase64String(bks.QRLoginImg.Substring(bks.QRLoginImg.IndexOf(",") + 1));
-            BitmapImage o = new BitmapImage();
-            o.BeginInit();
-            o.StreamSource = new MemoryStream(imgArry);
-            o.EndInit();
+            BitmapImage image = new BitmapImage();
+            image.BeginInit();
+            image.StreamSource = new MemoryStream(imgArry);
+            image.EndInit();
 
-            qrImage.Source = o;
+            qrImage.Source = image;
 
             timer.Start();
         }

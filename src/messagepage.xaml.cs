@@ -19,7 +19,6 @@ namespace brabevel
 
         public void AddMessage(string msg)
         {
-            ListView MsgList = this.FindName("MsgList") as ListView;
             TextBlock tbk = new TextBlock();
             tbk.Text = msg;
             tbk.TextWrapping = TextWrapping.Wrap;

@@ -27,17 +27,15 @@ namespace brabevel
             Server = bks.usr.dlSvr;
             PushLiveCode = bks.usr.dlPushCode;
 
-            TextBlock svr_txt = this.FindName("dlSvr") as TextBlock;
-            svr_txt.Text = Server;
+            dlSvr.Text = Server;
 
-            TextBlock pushCode_txt = this.FindName("dlPushCode") as TextBlock;
-            pushCode_txt.Text = PushLiveCode;
+            dlPushCode.Text = PushLiveCode;
         }
 
         private void obsimg_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            OBSCfgImg chrome = new OBSCfgImg();
-            chrome.ShowDialog();
+            OBSCfgImg obs = new OBSCfgImg();
+            obs.ShowDialog();
         }
 
         private void Copy_Svr_Click(object sender, RoutedEventArgs e)
@@ -79,11 +77,9 @@ namespace brabevel
             Server = bks.usr.dlSvr;
             PushLiveCode = bks.usr.dlPushCode;
 
-            TextBlock svr_txt = this.FindName("dlSvr") as TextBlock;
-            svr_txt.Text = Server;
+            dlSvr.Text = Server;
 
-            TextBlock pushCode_txt = this.FindName("dlPushCode") as TextBlock;
-            pushCode_txt.Text = PushLiveCode;
+            dlPushCode.Text = PushLiveCode;
 
 
 

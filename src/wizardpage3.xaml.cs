@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -144,30 +143,30 @@ namespace brabevel
                 dynamic RTMP_obj = JsonConvert.DeserializeObject(
                     "{\r\n    \"settings\": {\r\n        \"bwtest\": false,\r\n        \"key\": \"\",\r\n        \"server\": \"\",\r\n        \"use_auth\": false\r\n    },\r\n    \"type\": \"rtmp_custom\"\r\n}");
 
-                if (File.Exists(@service_json))
+                if (File.Exists(service_json))
                 {
-                    RTMP_obj = JsonConvert.DeserializeObject(File.ReadAllText(@service_json));
+                    RTMP_obj = JsonConvert.DeserializeObject(File.ReadAllText(service_json));
                 }
 
                 RTMP_obj["settings"]["server"] = bks.usr.dlSvr;
                 RTMP_obj["settings"]["key"] = bks.usr.dlPushCode;
-                File.WriteAllText(@service_json, JsonConvert.SerializeObject(RTMP_obj));
+                File.WriteAllText(service_json, JsonConvert.SerializeObject(RTMP_obj));
 
                 //--------------   第二个 streamEncoder.json   -----------------
                 //保持原有数据
-                dynamic RTMP_obj_x = JsonConvert.DeserializeObject(
+                dynamic encoder_obj = JsonConvert.DeserializeObject(
                     "{}");
 
-                if (File.Exists(@streamEncoder_json))
+                if (File.Exists(streamEncoder_json))
                 {
-                    RTMP_obj_x = JsonConvert.DeserializeObject(File.ReadAllText(@streamEncoder_json));
+                    encoder_obj = JsonConvert.DeserializeObject(File.ReadAllText(streamEncoder_json));
                 }
 
-                RTMP_obj_x["bitrate"] = int.Parse(RateList.Text);
-                RTMP_obj_x["keyint_sec"] = 2;
-                RTMP_obj_x["rate_control"] = "CBR";
+                encoder_obj["bitrate"] = int.Parse(RateList.Text);
+                encoder_obj["keyint_sec"] = 2;
+                encoder_obj["rate_control"] = "CBR";
 
-                File.WriteAllText(@streamEncoder_json, JsonConvert.SerializeObject(RTMP_obj_x));
+                File.WriteAllText(streamEncoder_json, JsonConvert.SerializeObject(encoder_obj));
 
                 closeProc("obs64");
             }
@@ -175,11 +174,10 @@ namespace brabevel
         }
         private bool closeProc(string ProcName)//ProcName为进程名称
         {
-            bool i = false;
+            bool closed = false;
             //获取系统中的所有进程，存入陈列中
             System.Diagnostics.Process[] prpList = System.Diagnostics.Process.GetProcesses();
 
-            ArrayList aryList = new ArrayList();
             string strName = "";
             string strText;
             int iStarPos;
@@ -190,7 +188,6 @@ namespace brabevel
                 iStarPos = strText.IndexOf("(") + 1;
                 iEndPos = strText.IndexOf(")");
                 strName = strText.Substring(iStarPos, iEndPos - iStarPos);
-                aryList.Add(strName);
 
                 if (strName == ProcName)
                 {
@@ -198,10 +195,10 @@ namespace brabevel
                     {
                         prpList[i1].Kill();
                     }
-                    i = true;
+                    closed = true;
                 }
             }
-            return i;
+            return closed;
         }
 
         // 链接到DLL

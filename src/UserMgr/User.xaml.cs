@@ -16,7 +16,6 @@ namespace brabevel
         public User()
         {
             InitializeComponent();
-            BackendService bks = globals.bks; ;
         }
 
         private void LoginBtn_Click(object sender, RoutedEventArgs e)

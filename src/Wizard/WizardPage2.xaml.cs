@@ -46,10 +46,10 @@ namespace brabevel
             try
             {
                 string name = "chrome.exe";
-                RegistryKey currentUser = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + name, false);
+                RegistryKey localMachine = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + name, false);
                 string path = String.Empty;
-                currentUser.GetValue(path);
-                RegistryValueKind kind = currentUser.GetValueKind(path);
+                localMachine.GetValue(path);
+                localMachine.GetValueKind(path);
 
                 return true;
             }
@@ -63,7 +63,7 @@ namespace brabevel
                 RegistryKey currentUser = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + name, false);
                 string path = String.Empty;
                 currentUser.GetValue(path);
-                RegistryValueKind kind = currentUser.GetValueKind(path);
+                currentUser.GetValueKind(path);
 
                 return true;
             }
